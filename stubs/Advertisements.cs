@@ -1,0 +1,40 @@
+// Stand-in for the engine's ads (UnityEngine.Advertisements): only the members that MainMenuManager
+// calls. Its plain answer is an ad that is ready at once and plays to its end; a test may set another.
+using System;
+
+namespace UnityEngine.Advertisements
+{
+    public enum ShowResult { Failed, Skipped, Finished }
+
+    public class ShowOptions
+    {
+        public Action<ShowResult> resultCallback;
+    }
+
+    public static class Advertisement
+    {
+        public static bool TestAdReady = true;
+        public static ShowResult TestAdResult = ShowResult.Finished;
+
+        public static bool isSupported
+        {
+            get { return true; }
+        }
+
+        public static bool isInitialized
+        {
+            get { return true; }
+        }
+
+        public static bool IsReady(string placementId)
+        {
+            return TestAdReady;
+        }
+
+        public static void Show(string placementId, ShowOptions options)
+        {
+            Debug.Log("Ad '" + placementId + "' shown: " + TestAdResult);
+            options.resultCallback(TestAdResult);
+        }
+    }
+}
