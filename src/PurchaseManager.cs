@@ -160,7 +160,7 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
 				GlobalControl.Instance.SaveGameSettings();
 
 				//show popup panel
-				gameObject.GetComponent<MainMenuManager>().BougthInfiniteLifeApply();
+				GameObject.Find("MainMenuManager").GetComponent<MainMenuManager>().BougthInfiniteLifeApply();
 				
 				Debug.Log(string.Format("ProcessPurchase: PASS. Product: '{0}'", args.purchasedProduct.definition.id));			
 				break;
@@ -173,7 +173,7 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
 	public void OnPurchaseFailed (Product product, PurchaseFailureReason failureReason) 
 	{
 		//show failed purchase notification
-		gameObject.GetComponent<MainMenuManager>().ShowErrorPurchasePanel();
+		GameObject.Find("MainMenuManager").GetComponent<MainMenuManager>().ShowErrorPurchasePanel();
 		Debug.Log(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}", product.definition.storeSpecificId, failureReason));
 	}
 
