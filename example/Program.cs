@@ -137,6 +137,16 @@ public static class Program
         {
             manager.AddComponent<AudioSource>();
         }
+        // Hidden cat templates, one a type, named Cat1 to Cat3; the spawned ones are "Cat1(Clone)".
+        Make("CatSpawnerPanel").AddComponent<CatSpawner>().Cats = Enumerable.Range(1, 3).Select(type =>
+        {
+            GameObject cat = new GameObject("Cat" + type);
+            cat.AddComponent<Image>();
+            cat.AddComponent<Button>();
+            cat.AddComponent<Cat>().CatType = type;
+            cat.SetActive(false);
+            return cat;
+        }).ToArray();
     }
 
     // Each public field of a manager gets an object named after it.
