@@ -87,7 +87,7 @@ namespace UnityEngine
         {
             this.name = name;
             transform = AddComponent<Transform>();
-            EngineLoop.objects.Add(this);
+            EngineLoop.Objects.Add(this);
         }
 
         // A child of an inactive object is inactive.
@@ -122,7 +122,7 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            return EngineLoop.objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
+            return EngineLoop.Objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
         }
     }
 
@@ -133,11 +133,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return gameObject.transform; }
-        }
-
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
         }
     }
 
@@ -510,7 +505,7 @@ namespace UnityEngine
     {
         public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
         public static bool quit;
-        internal static readonly List<GameObject> objects = new List<GameObject>();
+        public static readonly List<GameObject> Objects = new List<GameObject>();
         internal static readonly List<Object> doomed = new List<Object>();
         internal static KeyCode keyDown;
         internal static string pendingScene;
@@ -528,15 +523,10 @@ namespace UnityEngine
             public bool endOfFrame;
         }
 
-        public static IEnumerable<GameObject> Objects
-        {
-            get { return objects; }
-        }
-
         // Drops every object, those kept across loads too: a fresh start of the program.
         public static void Reset()
         {
-            foreach (GameObject o in objects.ToArray())
+            foreach (GameObject o in Objects.ToArray())
             {
                 Kill(o);
             }
@@ -626,7 +616,7 @@ namespace UnityEngine
         static void Load(string scene)
         {
             pendingScene = null;
-            foreach (GameObject o in objects.ToArray())
+            foreach (GameObject o in Objects.ToArray())
             {
                 if (o.transform.parent == null && !o.kept)
                 {
@@ -642,7 +632,7 @@ namespace UnityEngine
             o.destroyed = true;
             if (o is GameObject g)
             {
-                objects.Remove(g);
+                Objects.Remove(g);
                 foreach (Transform child in g.transform)
                 {
                     Kill(child.gameObject);

@@ -55,7 +55,7 @@ public class RoundTests : GameTest
         Assert.InRange(Game.TargetCatType, 1, 3);
         Assert.Equal(new[] { "CatToClick" + Game.TargetCatType }, Manager.CatToClick.Where(c => c.activeInHierarchy).Select(c => c.name));
         Assert.True(GameObject.Find("X2BonusButton").GetComponent<Button>().enabled);
-        Assert.True(Manager.GetComponent<AudioSource>().isPlaying);
+        Assert.True(Manager.gameObject.GetComponent<AudioSource>().isPlaying);
     }
 
     [Fact]
