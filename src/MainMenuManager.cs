@@ -111,10 +111,10 @@ public class MainMenuManager : MonoBehaviour
 
 	public void EveryDayBonusCoins()
 	{
-		GlobalControl.Instance.DayCounter = System.DateTime.Now.Day - GlobalControl.Instance.LastOpenedTime.Day;
-		GlobalControl.Instance.EverydayBonusActivatedCounter = System.DateTime.Now.Day - GlobalControl.Instance.EverydayBonusActivatedTime.Day;
+		GlobalControl.Instance.DayCounter = (System.DateTime.Now.Date - GlobalControl.Instance.LastOpenedTime.Date).Days;
+		GlobalControl.Instance.EverydayBonusActivatedCounter = (System.DateTime.Now.Date - GlobalControl.Instance.EverydayBonusActivatedTime.Date).Days;
 	
-		if (GlobalControl.Instance.EverydayBonusActivatedCounter > 1)
+		if (GlobalControl.Instance.EverydayBonusActivatedCounter >= 1)
 		{
 			AllowEverydayBonus = true;
 		}
@@ -476,6 +476,9 @@ public class MainMenuManager : MonoBehaviour
 
 		if (!Advertisement.isSupported) 
 		{
+			AdsErrorMessage.text = "Check internet connection.";
+			CloseMenuPanel(LoadingPanel);
+			OpenNewMenuPanelAutoClose(CoinsByAdsErrorPanel);
 			yield break;
 		}
 
@@ -483,6 +486,9 @@ public class MainMenuManager : MonoBehaviour
 		{
 			if (Time.timeSinceLevelLoad - startTime > initTimeout) 
 			{
+				AdsErrorMessage.text = "Check internet connection.";
+				CloseMenuPanel(LoadingPanel);
+				OpenNewMenuPanelAutoClose(CoinsByAdsErrorPanel);
 				Debug.LogWarning ("Unity Ads failed to initialize in a timely manner.");
 				yield break;
 			}
@@ -520,6 +526,7 @@ public class MainMenuManager : MonoBehaviour
             case ShowResult.Finished:
                 Debug.Log("The ad was successfully shown.");
 				GlobalControl.Instance.CoinsAmount += 5;
+				GlobalControl.Instance.SaveGameSettings();
 				ShowCoinsAmount();
 				CloseMenuPanel(LoadingPanel);
 				if (GlobalControl.Instance.PlaySound)

@@ -1,5 +1,6 @@
 // Stand-in for the engine's ads (UnityEngine.Advertisements): only the members that MainMenuManager
-// calls. Its plain answer is an ad that is ready at once and plays to its end; a test may set another.
+// calls. Its plain answer is an ad that is ready at once and plays to its end; a test may set another,
+// or ads that are not supported or never initialized.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -13,17 +14,19 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
+        public static bool TestAdSupported = true;
+        public static bool TestAdInitialized = true;
         public static bool TestAdReady = true;
         public static ShowResult TestAdResult = ShowResult.Finished;
 
         public static bool isSupported
         {
-            get { return true; }
+            get { return TestAdSupported; }
         }
 
         public static bool isInitialized
         {
-            get { return true; }
+            get { return TestAdInitialized; }
         }
 
         public static bool IsReady(string placementId)

@@ -17,6 +17,8 @@ public abstract class GameTest
     protected GameTest()
     {
         UnityPurchasing.TestApprovesPurchases = false;
+        Advertisement.TestAdSupported = true;
+        Advertisement.TestAdInitialized = true;
         Advertisement.TestAdReady = true;
         Advertisement.TestAdResult = ShowResult.Finished;
         Program.Start(Folder);

@@ -26,11 +26,6 @@ public class MainMenuTests : GameTest
     [Fact]
     public void DailyBonusGivesCoinsByDayCounterAndIsSaved()
     {
-        // The code counts days of the month: early in a month no bonus can be due.
-        if (DateTime.Now.Day < 3)
-        {
-            return;
-        }
         Game.LastOpenedTime = Game.EverydayBonusActivatedTime = DateTime.Now.AddDays(-2);
         Game.SaveGameSettings();
 
@@ -43,6 +38,12 @@ public class MainMenuTests : GameTest
         Program.Start(Folder);
         Assert.Equal("17", TextOf("CoinsAmount"));
         Assert.False(Shown("EverydayBonusPanel"));
+
+        // Opened again the next day: the bonus is due once more.
+        Game.EverydayBonusActivatedTime = DateTime.Now.AddDays(-1);
+        Game.SaveGameSettings();
+        Program.Start(Folder);
+        Assert.Equal("19", TextOf("CoinsAmount"));
     }
 
     [Fact]
@@ -141,6 +142,9 @@ public class MainMenuTests : GameTest
         Do("wait 1");
         Assert.False(Shown("WatchAdsConfirmPanel"));
         Assert.False(Shown("LoadingPanel"));
+
+        Program.Start(Folder);
+        Assert.Equal("20", TextOf("CoinsAmount"));
     }
 
     [Theory]
@@ -155,6 +159,19 @@ public class MainMenuTests : GameTest
         Assert.True(Shown("CoinsByAdsErrorPanel"));
         Assert.Equal(message, TextOf("AdsErrorMessage"));
         Assert.Equal(15, Game.CoinsAmount);
+    }
+
+    [Theory]
+    [InlineData(false, true, "wait 1")]
+    [InlineData(true, false, "wait 17")]
+    public void WithoutAdsTheLoadingPanelClosesWithTheError(bool supported, bool initialized, string wait)
+    {
+        Advertisement.TestAdSupported = supported;
+        Advertisement.TestAdInitialized = initialized;
+        Do("MainMenuManager ShowRevardedVideo", wait);
+        Assert.False(Shown("LoadingPanel"));
+        Assert.True(Shown("CoinsByAdsErrorPanel"));
+        Assert.Equal("Check internet connection.", TextOf("AdsErrorMessage"));
     }
 
     [Fact]
