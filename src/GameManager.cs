@@ -104,6 +104,7 @@ public class GameManager : MonoBehaviour
         GlobalControl.Instance.SpawnCatAmountCoeff = 2.0f;
         GlobalControl.Instance.TargetCatLoosed = 0;
         GlobalControl.Instance.TotalScore = 0;
+        GlobalControl.Instance.ScorePlusAmount = 1;
 
         maxPausePanelSize = new Vector2(1, 1);
         minPausePanelSize = new Vector2(0, 0);
@@ -354,7 +355,7 @@ public class GameManager : MonoBehaviour
     public void X2BonusOff()
     {
         // The button is re-enabled only while charges remain. With zero left it stays disabled,
-        // and only the active flag and the score step are reset.
+        // and only the active flag, the score step and the countdown are reset.
         if (GlobalControl.Instance.X2BonusAmount > 0)
         {
             X2BonusButton.GetComponent<Button>().enabled = true;
@@ -370,6 +371,7 @@ public class GameManager : MonoBehaviour
         {
             GlobalControl.Instance.X2BonusActive = false;
             GlobalControl.Instance.ScorePlusAmount = ScorePlusAmountDefault;
+            X2BonusCounter.text = string.Empty;
         }
     }
 
@@ -388,12 +390,12 @@ public class GameManager : MonoBehaviour
             GlobalControl.Instance.SlowBonusActive = true;
             SlowBonusActiveStart = Time.realtimeSinceStartup;
 
-            // Raising the coefficient slows spawning, and the result is capped at 3. From the
-            // starting value of 3.5, the first use gives 4.5, which is clamped to 3.
+            // Raising the coefficient slows spawning, and the result is capped at 4.5, one more than
+            // the starting value of 3.5, which the first use gives.
             GlobalControl.Instance.SpawnCatSpeedCoeff++;
-            if (GlobalControl.Instance.SpawnCatSpeedCoeff > 3)
+            if (GlobalControl.Instance.SpawnCatSpeedCoeff > 4.5f)
             {
-                GlobalControl.Instance.SpawnCatSpeedCoeff = 3;
+                GlobalControl.Instance.SpawnCatSpeedCoeff = 4.5f;
             }
             GlobalControl.Instance.SlowBonusAmount--;
             SlowBonusAmount.text = GlobalControl.Instance.SlowBonusAmount.ToString();
@@ -417,6 +419,7 @@ public class GameManager : MonoBehaviour
         else
         {
             GlobalControl.Instance.SlowBonusActive = false;
+            SlowBonusCounter.text = string.Empty;
         }
     }
 
@@ -456,6 +459,7 @@ public class GameManager : MonoBehaviour
         else
         {
             GlobalControl.Instance.OneCatBonusActive = false;
+            OneCatBonusCounter.text = string.Empty;
         }
     }
 
@@ -524,8 +528,8 @@ public class GameManager : MonoBehaviour
         GameOverButtonsPanel.SetActive(true);
         MobileNative.ShareImage(screenshot, null);
 
-        screenshot = null;
         Destroy(screenshot);
+        screenshot = null;
     }
 
 
@@ -534,7 +538,7 @@ public class GameManager : MonoBehaviour
 
     void OnGUI()
     {
-        if (Input.GetKeyDown(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape) && GlobalControl.Instance.GameIsRunning && !GlobalControl.Instance.GameOver)
         {
             PauseGame();
         }

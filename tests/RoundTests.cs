@@ -124,8 +124,9 @@ public class RoundTests : GameTest
         Assert.Equal("", TextOf("X2BonusCounter"));
         Assert.False(Game.OneCatBonusActive);
 
+        float speed = Game.SpawnCatSpeedCoeff;
         Do("GameManager SlowBonusOn");
-        Assert.InRange(Game.SpawnCatSpeedCoeff, 2.99f, 3f);
+        Assert.InRange(Game.SpawnCatSpeedCoeff, speed + 0.99f, speed + 1);
         Do("wait 44");
         Assert.True(Game.SlowBonusActive);
         Do("wait 1.1");
@@ -175,8 +176,9 @@ public class RoundTests : GameTest
         Assert.Contains("Share sheet: picture 1080x1920", Output("wait 0"));
         Assert.True(Shown("GameOverButtonsPanel"));
 
-        Do("GameManager PlayAgain", "wait 0.1");
+        Do("GameManager X2BonusOn 2", "GameManager PlayAgain", "wait 0.1");
         Assert.False(Game.GameOver);
+        Assert.Equal(1, Game.ScorePlusAmount);
         Assert.Equal("10", TextOf("LifeCounter"));
 
         Game.X2BonusAmount = 3;
