@@ -28,7 +28,7 @@ public class CatSpawner : MonoBehaviour
 
         for (int i = 0; i < (int)GlobalControl.Instance.SpawnCatAmountCoeff; i++)
         {
-            int catType = UnityEngine.Random.Range(1, 4);
+            int catType = Random.Range(1, 4);
             if (GlobalControl.Instance.OneCatBonusActive)
             {
                 catType = GlobalControl.Instance.TargetCatType;

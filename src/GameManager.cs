@@ -119,7 +119,7 @@ public class GameManager : MonoBehaviour
 
         // The max is exclusive, which gives a type from 1 to 3. Panel index TargetCatType - 1 must
         // exist in CatToClick.
-        GlobalControl.Instance.TargetCatType = UnityEngine.Random.Range(1, 4);
+        GlobalControl.Instance.TargetCatType = Random.Range(1, 4);
 
         // Captures the base score step before any multiplier is applied, so X2BonusOff can restore
         // it.
@@ -238,7 +238,7 @@ public class GameManager : MonoBehaviour
         // destroying them.
         foreach (Transform child in CatSpawnerPanel.transform)
         {
-            UnityEngine.Object.Destroy(child.gameObject);
+            Destroy(child.gameObject);
 
         }
 

@@ -457,7 +457,7 @@ public class MainMenuManager : MonoBehaviour
 			SoundArray[1].Play();
 		}
 		OpenNewMenuPanelAutoClose(SuccessPurchasePanel);
-		PurchaseAmountText.text = ("Infinite Life Activated!");
+		PurchaseAmountText.text = "Infinite Life Activated!";
 	}
 
 	public void ShowRevardedVideo()
